@@ -1,0 +1,1 @@
+<%@ Application Inherits="privilix.stg.api.foundation.ExtendableHttpApplication" Language="C#" %>

@@ -42,8 +42,10 @@ namespace privilix.stg.api.foundation.tests
                 File.Copy(dll, Path.Combine(Site, "bin", Path.GetFileName(dll)));
             }
             File.Copy(Path.Combine(example, "Global.asax"), Path.Combine(Site, "Global.asax"));
+            // an empty exclusion list skips no DLL
             File.WriteAllText(Path.Combine(Site, "Web.config"), File.ReadAllText(Path.Combine(example, "Web.config"))
-                .Replace("<system.web>", "<appSettings><add key=\"privilix.stg.api.root\" value=\"" + Root + "\" /></appSettings><system.web>"));
+                .Replace("<system.web>", "<appSettings><add key=\"privilix.stg.api.root\" value=\"" + Root + "\" />"
+                    + "<add key=\"privilix.stg.api.exclude-from-enumeration\" value=\"\" /></appSettings><system.web>"));
 
             string fastCgiAddress = "127.0.0.1:" + FreePort();
             string address = "127.0.0.1:" + FreePort();

@@ -15,7 +15,8 @@ namespace privilix.stg.api.foundation.toextract
         {
             ExcludedAssemblies = (configurationManager.GetAppSetting(ApiConfigurationManager.API_EXCLUDEFROMENUMERATION_KEY) ?? "")
                 .Split(',')
-                .Select(s => s.Trim());
+                .Select(s => s.Trim())
+                .Where(s => s.Length > 0);
         }
 
         /// <summary>

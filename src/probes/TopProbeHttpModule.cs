@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 
@@ -41,7 +42,7 @@ namespace privilix.stg.api.foundation.probes
             //if request is to /probes/top, return 204 and stop processing request
             if (TopProbeRelativePathMatcher.IsMatch(context.Request.AppRelativeCurrentExecutionFilePath))
             {
-                context.Response.StatusCode = 204;
+                context.Response.StatusCode = (int)HttpStatusCode.NoContent;
                 context.Response.End();
                 return;
             }

@@ -1,5 +1,4 @@
 using Unity;
-using Unity.Injection;
 using Unity.Lifetime;
 
 namespace privilix.stg.api.foundation.dependencies
@@ -17,7 +16,7 @@ namespace privilix.stg.api.foundation.dependencies
 
         public void RegisterType<TFrom, TTo>() where TTo : TFrom
         {
-            Container.RegisterType<TFrom, TTo>(new HierarchicalLifetimeManager(), new InjectionMember[0]);
+            Container.RegisterType<TFrom, TTo>(new HierarchicalLifetimeManager());
         }
     }
 }

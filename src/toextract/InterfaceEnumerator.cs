@@ -80,7 +80,7 @@ namespace privilix.stg.api.foundation.toextract
             catch { }
             finally
             {
-                if (!object.Equals(null, domain))
+                if (domain != null)
                 {
                     try
                     {

@@ -89,13 +89,13 @@ namespace privilix.stg.api.foundation
                 return;
             }
 
-            UnityContainer product = new UnityContainer();
-            WrappedUnityContainer container = new WrappedUnityContainer(product);
+            UnityContainer unityContainer = new UnityContainer();
+            WrappedUnityContainer container = new WrappedUnityContainer(unityContainer);
 
             EnumerateAndInvokeDependencyConfiguration(container);
 
             //register unity with the web api host
-            c.DependencyResolver = new UnityDependencyResolver(product);
+            c.DependencyResolver = new UnityDependencyResolver(unityContainer);
 
         }
         private void ConfigureRoutes(HttpConfiguration c)

@@ -16,8 +16,8 @@ namespace privilix.stg.api.foundation.routing
 
         protected override string GetRoutePrefix(HttpControllerDescriptor controllerDescriptor)
         {
-            string apiRoutePrefix = base.GetRoutePrefix(controllerDescriptor);
-            return GetRoutePrefixForController(controllerDescriptor.ControllerName, apiRoutePrefix);
+            string controllerPrefix = base.GetRoutePrefix(controllerDescriptor);
+            return GetRoutePrefixForController(controllerDescriptor.ControllerName, controllerPrefix);
         }
 
         private string GetRoutePrefixForController(string controllerName, string controllerPrefix)

@@ -34,7 +34,6 @@ namespace privilix.stg.api.foundation.app_start
             }
         }
 
-        #region Gen
         public Assembly FindOrLoadAssembly(_AppDomain appDomain)
         {
             Assembly match = null;
@@ -66,6 +65,5 @@ namespace privilix.stg.api.foundation.app_start
             return appDomain.GetAssemblies()
                 .FirstOrDefault(a => AssemblyName.Equals(a.GetName().Name));
         }
-        #endregion
     }
 }
